@@ -1,0 +1,16 @@
+namespace TelsaNo.Topics.Recognition
+{ 
+    /// <summary>
+    /// No payload is sent.
+    /// </summary>
+    public class RecognitionStop : INorleRioOutputTopic
+    {
+        public string PublishTopic => "norlerio/recog/stop";
+
+        public string ResponseTopic { get; set; }
+
+        public bool HasPayload => false;
+
+        public MQTTnet.Protocol.MqttQualityOfServiceLevel QoS => MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce;
+    }
+}
