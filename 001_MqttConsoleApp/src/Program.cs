@@ -45,9 +45,10 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
       {
 
         TopicTable = new MqttSnUdpBridge.MqttsnTopicTable();
+        StaticTopicTable.TopicTable = TopicTable;
 
         //set default log level sender
-        Logger.GlobalLogger_Init(LogLevel.INFO);
+        Logger.GlobalLogger_Init(LogLevel.Info);
         AppDomain currentDomain = AppDomain.CurrentDomain;
         currentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
         // Ctrl+C stops the broker before exiting, when one was created. The handler is async and
@@ -65,19 +66,18 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
 
 
 
-        // The parsed callback is an async lambda that the parser does not await. Main returns as
-        // soon as RunProgram reaches its first real await, so the process keeps running only while
-        // a foreground loop such as a ReadKey loop blocks.
+        // The parsed callback waits for RunProgram, so Main returns only when the broker or the
+        // bridge is done.
         Parser.Default.ParseArguments<ProgramOptions>(args)
-            .WithParsed<ProgramOptions>(async parsedOptions =>
+            .WithParsed<ProgramOptions>(parsedOptions =>
              {
                try
                {
-                 await RunProgram(parsedOptions);
+                 RunProgram(parsedOptions).Wait();
                }
                catch (AggregateException e)
                {
-                 Logger.GlobalLogger.WriteLine(LogLevel.ERROR, e.Message);
+                 Logger.GlobalLogger.WriteLine(LogLevel.Error, e.Message);
                }
 
              });
@@ -395,7 +395,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
         {
           if (!_config.BrokerOnly)
           {
-            Console.WriteLine("dfsdf");
+            RunBridge();
           }
 
           // The broker runs in the background, so this loop only keeps RunProgram pending.

@@ -9,11 +9,11 @@ namespace MqttConsoleApp
   {
 
     [JsonProperty("log_level")]
-    [Option('l', "log_level", Required = false, HelpText = "log level 0-off, max = 99", Default = LogLevel.INFO)]
+    [Option('l', "log_level", Required = false, HelpText = "log level 0-off, max = 99", Default = LogLevel.Info)]
     public LogLevel LogLevel { get; set; }
 
     [JsonProperty("log_filename")]
-    [Option('l', "log_filename", Required = false, HelpText = "Log filename, default: logfile.txt", Default = "logfile.txt")]
+    [Option('f', "log_filename", Required = false, HelpText = "Log filename, default: logfile.txt", Default = "logfile.txt")]
     public string LogFilename { get; set; }
 
     /// <summary>
@@ -60,7 +60,7 @@ namespace MqttConsoleApp
     public bool DecodeMqttSnPackets { get; set; }
 
     [JsonProperty("BrokerOnly")]
-    [Option('b', "brokeronly", HelpText = "Only launch MQTT Broker, no serial/ble comms.", Required = false, Default = false)]
+    [Option('o', "brokeronly", HelpText = "Only launch MQTT Broker, no serial/ble comms.", Required = false, Default = false)]
     public bool BrokerOnly { get; set; }
 
     /// <summary>

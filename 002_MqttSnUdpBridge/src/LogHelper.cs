@@ -1,6 +1,9 @@
 namespace MqttSnUdpBridge
 {
+    using System;
+    using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Linq;
 
     /// <summary>
     /// Values rise with verbosity from Off (0) to All (8).
@@ -47,5 +50,67 @@ namespace MqttSnUdpBridge
         void LogFatal(string format, params object[] args);
 
         void LogHexDump(LogLevel level,string title,byte[] arr);
+    }
+
+    /// <summary>
+    /// Base for the classes that log: every line goes through Logger.GlobalLogger, which keeps the
+    /// lines at or below its configured level.
+    /// </summary>
+    public class LogHelper : ILogHelper
+    {
+        /// <summary>
+        /// Each id's periodic notice goes out at most once in this many milliseconds.
+        /// </summary>
+        private const int TickTockPeriod = 5000;
+        private static readonly Dictionary<int, long> lastTickTock = new Dictionary<int, long>();
+
+        public void LogWriteLine(LogLevel level, string msg)
+        {
+            Logger.GlobalLogger.WriteLine(level, msg);
+        }
+
+        public void LogWrite(LogLevel level, string msg)
+        {
+            Logger.GlobalLogger.Write(level, msg);
+        }
+
+        public void LogTickTock(LogLevel level, int id, string msg)
+        {
+            long now = Environment.TickCount64;
+            lock (lastTickTock)
+            {
+                if (lastTickTock.TryGetValue(id, out long last) && now - last < TickTockPeriod)
+                    return;
+                lastTickTock[id] = now;
+            }
+            LogWriteLine(level, msg);
+        }
+
+        public void LogInfo(string msg) { LogWriteLine(LogLevel.Info, msg); }
+
+        public void LogWarning(string msg) { LogWriteLine(LogLevel.Warning, msg); }
+
+        public void LogError(string msg) { LogWriteLine(LogLevel.Error, msg); }
+
+        public void LogFatal(string msg) { Logger.LogFatal(msg); }
+
+        public void LogWriteLine(LogLevel level, string format, params object[] args) { LogWriteLine(level, string.Format(format, args)); }
+
+        public void LogWrite(LogLevel level, string format, params object[] args) { LogWrite(level, string.Format(format, args)); }
+
+        public void LogTickTock(LogLevel level, int id, string format, params object[] args) { LogTickTock(level, id, string.Format(format, args)); }
+
+        public void LogInfo(string format, params object[] args) { LogInfo(string.Format(format, args)); }
+
+        public void LogWarning(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+
+        public void LogError(string format, params object[] args) { LogError(string.Format(format, args)); }
+
+        public void LogFatal(string format, params object[] args) { LogFatal(string.Format(format, args)); }
+
+        public void LogHexDump(LogLevel level, string title, byte[] arr)
+        {
+            LogWriteLine(level, title + ": " + string.Join(" ", arr.Select(b => b.ToString("x2"))));
+        }
     }
 }

@@ -72,8 +72,11 @@ namespace TelsaNo
             mqttServer.ClientConnectedHandler = new MqttClientConnectedMessageHandler(ref connectedClients, ref norleRioBrokerConfig);
             mqttServer.StartedHandler = new MqttServerStartedHandler(ref norleRioBrokerConfig);
             mqttServer.StoppedHandler = new MqttServerStoppedHandler(ref norleRioBrokerConfig);
-            mqttServer.ApplicationMessageReceivedHandler = new MqttApplicationMessageRxMessageHandler(appParsedMessageHandler);
+            if (appParsedMessageHandler != null)
+                mqttServer.ApplicationMessageReceivedHandler = new MqttApplicationMessageRxMessageHandler(appParsedMessageHandler);
             mqttServer.ClientDisconnectedHandler = new MqttClientDisconnectMessageHandler(ref connectedClients, ref norleRioBrokerConfig);
+            mqttServer.ClientSubscribedTopicHandler = new MqttClientSubscribedMessageHandler(ref connectedClients, ref norleRioBrokerConfig);
+            mqttServer.ClientUnsubscribedTopicHandler = new MqttClientUnsubscribedMessageHandler(ref connectedClients, ref norleRioBrokerConfig);
 
             try
             {

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo
 {

@@ -1,4 +1,3 @@
-using MqttSnUdpBridge.Application;
 using MqttSnUdpBridge.Packet;
 using MqttSnUdpBridge.Utilities;
 using TelsaNo;
@@ -27,6 +26,7 @@ namespace MqttSnUdpBridge.Device
         NorleRioInterfaceConfig config;
         GatewayUdpBridge parent;
         GattCharacteristic uartTxCharacteristic;
+        GattCharacteristic uartRxCharacteristic;
         MqttsnBytes2Packet packetParser;
         Task bleTask;
 
@@ -130,13 +130,11 @@ namespace MqttSnUdpBridge.Device
             var data = new byte[args.CharacteristicValue.Length];
             reader.ReadBytes(data);
             int nUsed;
-            System.Diagnostics.Debug.Assert(false);
             do
             {
                 nUsed = packetParser.ProcessBytes(data, 0, data.Length);
-                int need = packetParser.RxNeedCount;
-                // The parser needs no more bytes, so the packet is complete.
-                if (need == 0)
+                // An idle parser holds no part of a frame, so no more bytes are needed.
+                if (packetParser.BytesPresent == 0)
                 {
                     break;
                 }
@@ -148,17 +146,55 @@ namespace MqttSnUdpBridge.Device
                 {
                     throw new Exception("ble read async return <= 0");
                 }
+                data = new byte[r.Value.Length];
+                DataReader.FromBuffer(r.Value).ReadBytes(data);
             } while (true);
         }
+        /// <summary>
+        /// Opens the selected device's UART service: notifications of its RX characteristic come to
+        /// UartRxCharacteristic_ValueChanged, and Send writes its TX characteristic.
+        /// </summary>
         public bool Start()
         {
-            return false;
+            shouldRun = true;
+            Task<bool> opening = OpenUartAsync();
+            bleTask = opening;
+            shouldRun = opening.Result;
+            return shouldRun;
+        }
+        async Task<bool> OpenUartAsync()
+        {
+            var services = await BleDevice.GetGattServicesForUuidAsync(config.ServiceGuid);
+            var service = services.Services.FirstOrDefault();
+            if (service == null)
+            {
+                return false;
+            }
+            uartRxCharacteristic = (await service.GetCharacteristicsForUuidAsync(config.RxCharGuid)).Characteristics.FirstOrDefault();
+            uartTxCharacteristic = (await service.GetCharacteristicsForUuidAsync(config.TxCharGuid)).Characteristics.FirstOrDefault();
+            if (uartRxCharacteristic == null || uartTxCharacteristic == null)
+            {
+                return false;
+            }
+            uartRxCharacteristic.ValueChanged += UartRxCharacteristic_ValueChanged;
+            var status = await uartRxCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                GattClientCharacteristicConfigurationDescriptorValue.Notify);
+            return status == GattCommunicationStatus.Success;
         }
         public void Stop()
         {
             shouldRun = false;
-            // Waits for the BLE task to end.
-            Task.WaitAll(new Task[] { bleTask });
+            // Waits for the BLE task to end, then the notifications stop.
+            if (bleTask != null)
+            {
+                Task.WaitAll(new Task[] { bleTask });
+            }
+            if (uartRxCharacteristic != null)
+            {
+                uartRxCharacteristic.ValueChanged -= UartRxCharacteristic_ValueChanged;
+                uartRxCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                    GattClientCharacteristicConfigurationDescriptorValue.None).Wait();
+            }
         }
         public void Send(MqttsnRawPacket packet)
         {
@@ -252,6 +288,10 @@ namespace MqttSnUdpBridge.Device
 
                                 }
                                 dlMutex.ReleaseMutex();
+                            }
+                            if (k != null)
+                            {
+                                Console.WriteLine(k.ToString());
                             }
                         }
                     }

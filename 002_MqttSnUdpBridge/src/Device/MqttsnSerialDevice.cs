@@ -173,15 +173,11 @@ namespace MqttSnUdpBridge.Device
 
                 try
                 {
-                    // Read is only called when data is waiting, so an empty buffer gives bytesRead
-                    // 0 and the loop spins without blocking on ReadTimeout.
-                    if (this.uart.BytesToRead > 0)
-                    {
-                        this.uart.ReadTimeout = timeout;
-                        // Reading at most rxNeedCount keeps one read from crossing into the next
-                        // frame.
-                        bytesRead = this.uart.Read(bytes,0,rxNeedCount);
-                    }
+                    // Read blocks until data comes or ReadTimeout passes, which ends flushing.
+                    this.uart.ReadTimeout = timeout;
+                    // Reading at most rxNeedCount keeps one read from crossing into the next
+                    // frame.
+                    bytesRead = this.uart.Read(bytes,0,rxNeedCount);
                 }
                 catch (TimeoutException)
                 {

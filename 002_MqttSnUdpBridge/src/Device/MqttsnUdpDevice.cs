@@ -135,6 +135,9 @@ namespace MqttSnUdpBridge.Device
         public void Start()
         {
             this.ShouldRun = true;
+            // A stopped device's token is cancelled, so each start takes a new one.
+            this.udpTaskCancelSource = new CancellationTokenSource();
+            this.udpCancelToken = this.udpTaskCancelSource.Token;
             this.readerTask = Task.Factory.StartNew(() => StaticUdpTask(this),this.udpCancelToken);
         }
 

@@ -106,24 +106,26 @@ namespace MqttSnUdpBridge.Packet
 
 
         /// <summary>Do the setup prologue writes.
-        /// Expected length is the length as stored, not inclusive of the length itself.
+        /// Expected length is the message length with a 1-byte length field, that field included.
         /// </summary>
         public void EncodeStart(int lengthValue)
         {
             this.EncodeOk = false;
             this.RdWrCursor = 0;
             System.Diagnostics.Debug.Assert(lengthValue >= 1);
-            // Above 255 the 3-byte prefix is used. For example, 300 writes 01 01 2C.
+            // Above 255 the 3-byte prefix is used, and the stored length counts its 3 bytes. For
+            // example, 300 writes 01 01 2E.
             if (lengthValue > 255)
             {
-                this.DataBytes = new System.Byte[lengthValue + 3];
+                lengthValue += 2;
+                this.DataBytes = new System.Byte[lengthValue];
                 Wr8(1);
                 Wr8(lengthValue >> 8);
                 Wr8(lengthValue);
             }
             else
             {
-                this.DataBytes = new System.Byte[lengthValue + 1];
+                this.DataBytes = new System.Byte[lengthValue];
                 this.Wr8(lengthValue);
             }
             // The type always follows the length prefix.

@@ -289,7 +289,7 @@ namespace MqttSnUdpBridge.Packet
         public void Wr8(int value)
         {
             this.RdWrCursor++;
-            if (this.RdWrCursor >= DataBytes.Length)
+            if (this.RdWrCursor > DataBytes.Length)
                 throw new MqttsnWrError();
             DataBytes[this.RdWrCursor - 1] = (Byte)value;
         }
@@ -460,5 +460,15 @@ namespace MqttSnUdpBridge.Packet
     public class MqttsnWrError : Exception
     {
         public MqttsnWrError() { }
+    }
+
+    public class MqttsnEncodeError : Exception
+    {
+        public MqttsnEncodeError() { }
+    }
+
+    public class MqttsnDecodeError : Exception
+    {
+        public MqttsnDecodeError() { }
     }
 }

@@ -113,6 +113,12 @@ namespace TelsaNo.EventHandlers
                     getDataResp.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, getDataResp);
                     return;
+
+                case "norlerio/snap/list/rsp":
+                    var snapListResp = new Topics.Snapshot.SnapshotListResponse(arg.ApplicationMessage);
+                    snapListResp.ParseMessagePayload();
+                    await ApplicationParsedMessageHandler(topic, snapListResp);
+                    return;
             }
 
             // Unknown topics are written only to the debug output and are otherwise dropped.

@@ -9,13 +9,14 @@ namespace TelsaNo.EventHandlers
     internal class MqttClientUnsubscribedMessageHandler : BrokerMessageHandler, IMqttServerClientUnsubscribedTopicHandler
     {
         /// <summary>
-        /// Looks up the client, but changes nothing in its recorded topics.
+        /// Looks up the client and drops the topic from its recorded topics.
         /// </summary>
         public Task HandleClientUnsubscribedTopicAsync(MqttServerClientUnsubscribedTopicEventArgs eventArgs)
         {
             var x = ReferenceList.FirstOrDefault(c => c.ClientId.Equals(eventArgs.ClientId));
             if(x != null)
             {
+                x.SubscribedTopics.RemoveAll(t => t.Topic == eventArgs.TopicFilter);
             }
 
             // Writes straight to the console, not through the config callback.

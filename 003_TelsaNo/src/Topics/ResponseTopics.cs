@@ -24,7 +24,8 @@ namespace TelsaNo.Topics
             Storage.StorageDirResponse.Topic,
             "norlerio/storage/space/rsp",
             "norlerio/storage/get/data/rsp",
-            "norlerio/storage/space/rsp"
+            "norlerio/storage/space/rsp",
+            Snapshot.SnapshotListResponse.Topic
         };
 
 

@@ -40,8 +40,7 @@ namespace TelsaNo.Utilities
         private static bool sensorsLittleEndian = true;
 
         /// <summary>
-        /// The setter also swaps SensorBitConverter. Until it is first assigned, SensorBitConverter
-        /// stays null even though the flag reads true.
+        /// The setter also swaps SensorBitConverter, which starts as the little-endian converter.
         /// </summary>
         public static bool SensorsLittleEndian
         {
@@ -57,6 +56,6 @@ namespace TelsaNo.Utilities
             }
         }
 
-        public static EndianBitConverter SensorBitConverter { get; private set; }
+        public static EndianBitConverter SensorBitConverter { get; private set; } = LittleEndianConverter;
     }
 }

@@ -52,7 +52,8 @@ namespace MqttSnUdpBridge.Packet.Parsed
 		public void Encode()
 		{
 			var cstrlen = this.ClientId.Length;
-			this.EncodeStart(2 + 5 + cstrlen);
+			// 6 = length + type + flags (1) + protocol id (1) + duration (2), plus the client id.
+			this.EncodeStart(6 + cstrlen);
 			this.Flags.Encode(this);
 			this.Wr8(this.ProtocolId);
 			this.Wr16(this.Duration);

@@ -32,7 +32,8 @@ namespace MqttSnUdpBridge.Packet.Parsed
 
 		public void Encode()
 		{
-			this.EncodeStart(3);
+			// 4 = length + type + msgid (2).
+			this.EncodeStart(4);
 			this.Wr16(this.MsgId);
 			this.EncodeEnd();
 		}

@@ -1,4 +1,3 @@
-using MqttSnUdpBridge.Application;
 using MqttSnUdpBridge.Utilities;
 using System;
 

@@ -1,5 +1,4 @@
 using System;
-using MqttSnUdpBridge.Application;
 using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet.Parsed
@@ -79,9 +78,9 @@ namespace MqttSnUdpBridge.Packet.Parsed
                 var_byte_length = TopicName.Length;
             }
 
-            // Fixed part is 7 bytes with a 2-byte header, 1 flags and 2 message id; a predefined
-            // topic gives 7 + 2 = 9, a 5-byte name gives 12.
-            EncodeStart(var_byte_length + 7);
+            // Fixed part is 5 bytes with a 2-byte header, 1 flags and 2 message id; a predefined
+            // topic gives 5 + 2 = 7, a 5-byte name gives 10.
+            EncodeStart(var_byte_length + 5);
 
             this.Flags.Encode(this);
             this.Wr16(this.MsgId);

@@ -3,21 +3,16 @@ using System;
 namespace MqttSnUdpBridge.Packet.Parsed
 {
     /// <summary>
-    /// Placeholder for unrecognised message types; constructing one always throws, so callers must
-    /// not create it.
+    /// Placeholder for unrecognised message types; its body is taken whole, as by the generic
+    /// decode.
     /// </summary>
     internal class MqttsnUnknown : MqttsnParsedMsg
     {
         public MqttsnUnknown(MqttsnRawPacket raw)
           : base(null, MqttsnMsgType.Unknown)
         {
-            throw new NotImplementedException("not done yet");
-        }
-
-
-        public override void Decode(MqttsnRawPacket pkt)
-        {
-            throw new NotImplementedException();
+            if (raw != null)
+                this.Decode(raw);
         }
 
 

@@ -1,4 +1,3 @@
-using MqttSnUdpBridge.Application;
 
 namespace MqttSnUdpBridge.Packet.Parsed
 {
@@ -19,7 +18,6 @@ namespace MqttSnUdpBridge.Packet.Parsed
         }
         public override void Decode(MqttsnRawPacket pkt)
         {
-            this.DecodeStart(pkt);
             this.DecodeStart(pkt);
             this.MsgId = this.Rd16();
             this.DecodeEnd();

@@ -1,5 +1,4 @@
 using System;
-using MqttSnUdpBridge.Application;
 using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet.Parsed
@@ -64,10 +63,10 @@ namespace MqttSnUdpBridge.Packet.Parsed
         // optional: use this to create an unsubscribe packet from an empty one
         public void Encode()
         {
-            // Length works as in Subscribe: 7 fixed bytes plus 2 for a predefined id or the name's
+            // Length works as in Subscribe: 5 fixed bytes plus 2 for a predefined id or the name's
             // length.
             int var_byte_length = ((Flags.TopicIdType == MqttsnFlagTopicIdType.Predefined)) ? 2 : TopicName.Length;
-            EncodeStart(var_byte_length + 7);
+            EncodeStart(var_byte_length + 5);
             Flags.Encode(this);
             Wr16(MsgId);
             if (Flags.TopicIdType == MqttsnFlagTopicIdType.Predefined)

@@ -1,28 +1,36 @@
-using System;
-
 namespace MqttSnUdpBridge.Packet.Parsed
 {
     /// <summary>
-    /// Placeholder message type; constructing one always throws.
+    /// Decoded form of an MQTT-SN WILLMSGRESP, carrying a single return code byte.
     /// </summary>
     internal class MqttsnWillmsgresp : MqttsnParsedMsg
     {
+        public int ReturnCode;
+
         public MqttsnWillmsgresp(MqttsnRawPacket raw)
           : base(null, MqttsnMsgType.Willmsgresp)
         {
-            throw new NotImplementedException("not done yet");
+            this.ReturnCode = 0;
+            if (raw == null)
+                return;
+            this.Decode(raw);
         }
 
 
         public override void Decode(MqttsnRawPacket pkt)
         {
-            throw new NotImplementedException();
+            this.DecodeStart(pkt);
+            this.ReturnCode = this.Rd8();
+            this.DecodeEnd();
         }
 
 
         public void Encode()
         {
-            throw new NotImplementedException();
+            // 3 bytes = 2 header + 1 return code.
+            EncodeStart(3);
+            Wr8(ReturnCode);
+            EncodeEnd();
         }
     }
 }

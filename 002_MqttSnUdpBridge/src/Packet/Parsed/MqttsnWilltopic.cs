@@ -39,9 +39,8 @@ namespace MqttSnUdpBridge.Packet.Parsed
         {
             int var_byte_length = WillTopic.Length;
 
-            // Sized as 4 plus the name length, one more than the 2 header + 1 flags that are
-            // written.
-            EncodeStart(4 + var_byte_length);
+            // 2 header + 1 flags, plus the name length.
+            EncodeStart(3 + var_byte_length);
 
             Flags.Encode(this);
             WillTopic.Encode(this);

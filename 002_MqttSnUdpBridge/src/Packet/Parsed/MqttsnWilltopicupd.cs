@@ -37,8 +37,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
             }
             else
             {
-                // IsDelete is not cleared here, so it stays true from the constructor even when a
-                // topic is present.
+                this.IsDelete = false;
                 this.Flags.ByteValue = this.Rd8();
                 this.WillTopic = this.RdString(-1);
             }

@@ -1,6 +1,6 @@
 using System.Text;
 using MQTTnet.Protocol;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 // ReSharper disable CheckNamespace
 

@@ -1,4 +1,4 @@
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System;
 using System.Linq;
 using System.Text;

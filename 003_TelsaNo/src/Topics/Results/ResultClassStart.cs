@@ -10,10 +10,7 @@ namespace TelsaNo.Topics.Results
     {
         public string PublishTopic => "norlerio/result/class/start";
         public string ResponseTopic { get; set; }
-        /// <summary>
-        /// HasPayload is false even though PayloadBytes builds data.
-        /// </summary>
-        public bool HasPayload => false;
+        public bool HasPayload => true;
         public MQTTnet.Protocol.MqttQualityOfServiceLevel QoS => MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce;
 
         public ResultDataType ResultType { get; set; }

@@ -1,4 +1,4 @@
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 // ReSharper disable CheckNamespace
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.Sensor
 {

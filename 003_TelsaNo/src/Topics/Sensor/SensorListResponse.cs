@@ -1,4 +1,4 @@
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System.Collections.Generic;
 
 namespace TelsaNo.Topics.Sensor

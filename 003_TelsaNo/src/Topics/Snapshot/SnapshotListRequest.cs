@@ -21,7 +21,8 @@ namespace TelsaNo.Topics.Snapshot
 
 
     /// <summary>
-    /// ParseMessagePayload throws, so none of these properties is ever filled from a message.
+    /// The payload is BufferSize (4), SensorId (4) and SampleRate (4), big-endian, then the
+    /// PythonStructFormat as ASCII to the end.
     /// </summary>
     public class SnapshotListResponse : INorleRioResponseTopic
     {
@@ -36,7 +37,12 @@ namespace TelsaNo.Topics.Snapshot
 
         public void ParseMessagePayload()
         {
-            throw new NotImplementedException("Dude, implement SnapshotListResponse.");
+            byte[] data = this.Message.Payload;
+
+            BufferSize = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(data, 0);
+            SensorId = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(data, 4);
+            SampleRate = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(data, 8);
+            PythonStructFormat = Encoding.ASCII.GetString(data, 12, data.Length - 12);
         }
 
         public SnapshotListResponse(MQTTnet.MqttApplicationMessage msg)

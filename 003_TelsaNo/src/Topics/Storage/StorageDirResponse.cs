@@ -25,12 +25,13 @@ namespace TelsaNo.Topics.Storage
 
         /// <summary>
         /// Layout: UInt16 index, UInt32 size, UInt32 Unix seconds, then the ASCII name from byte 10
-        /// onward. The zero-length end-of-list reply makes ToUInt16 throw, so callers must check
-        /// the payload length first.
+        /// onward. The zero-length end-of-list reply leaves FileName null: no file.
         /// </summary>
         public void ParseMessagePayload()
         {
             byte[] p = Message.Payload;
+            if (p.Length == 0)
+                return;
             Index = ArrayUtilities.BigEndianConverter.ToUInt16(p, 0);
             FileByteSize = ArrayUtilities.BigEndianConverter.ToUInt32(p, 2);
             uint rawTime = ArrayUtilities.BigEndianConverter.ToUInt32(p, 6);

@@ -1,5 +1,5 @@
 using System.Net.NetworkInformation;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.System
 {

@@ -43,9 +43,8 @@ namespace TelsaNo.Topics.System
 
         public MqttApplicationMessage Message { get; set; }
         /// <summary>
-        /// Big-endian layout: bytes 0 to 3 hold the saved byte count. The flags word is read at
-        /// offset 4, but idx is not advanced, so the Rx count is also read from offset 4. A payload
-        /// of at least 14 bytes is needed.
+        /// Big-endian layout: bytes 0 to 3 hold the saved byte count and bytes 4 to 7 the flags
+        /// word, then the counters. A payload of at least 18 bytes is needed.
         /// </summary>
         public void ParseMessagePayload()
         {
@@ -56,7 +55,7 @@ namespace TelsaNo.Topics.System
 
             byte[] p = Message.Payload;
             StorageBytesSaved = ArrayUtilities.BigEndianConverter.ToUInt32(p, idx); idx += 4;
-            uint flags = ArrayUtilities.BigEndianConverter.ToUInt32(p, idx);
+            uint flags = ArrayUtilities.BigEndianConverter.ToUInt32(p, idx); idx += 4;
             // Flag bits: bit 0 is recording, bit 1 is live stream, bit 2 is recognition. For
             // example 0x5 means recording plus recognition.
             IsRecording = (flags & 1) != 0;
