@@ -16,6 +16,10 @@ public class BridgeTests
     // PINGRESP
     static readonly byte[] Pingresp = { 0x02, 0x17 };
 
+    // The readers block pool threads, and an earlier test's UDP reader winds down for up to 5 s,
+    // while the serial read timeouts need a free pool thread to fire on time.
+    static BridgeTests() => ThreadPool.SetMinThreads(32, 32);
+
     static GatewayUdpBridge StartBridge(NorleRioInterfaceConfig config) => StartBridgeOn(new GatewayUdpBridge(config));
 
     static GatewayUdpBridge StartBridgeOn(GatewayUdpBridge bridge)
