@@ -1,4 +1,3 @@
-
 namespace MqttSnUdpBridge.Packet.Parsed
 {
     /// <summary>
