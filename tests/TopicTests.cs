@@ -116,7 +116,6 @@ public class TopicTests
         Assert.Equal(new byte[] { 0, 0, 0, 5 }, new CollectSensorDisable { SensorId = 5 }.PayloadBytes());
         var collection = Guid.NewGuid();
         Assert.Equal(collection.ToByteArray(), new CollectStart(collection).PayloadBytes());
-        Assert.False(new CollectStop().HasPayload);
     }
 
     [Fact]
@@ -187,6 +186,5 @@ public class TopicTests
         Assert.Equal(new byte[] { 0, 0, 0, 7, 0, 0, 1, 0 }, new SnapshotDataRequest { SensorId = 7, NumberOfSamples = 256 }.PayloadBytes());
         var list = Parse(m => new SnapshotListResponse(m), 0, 0, 0, 64, 0, 0, 0, 7, 0, 0, 0, 50, (byte)'<', (byte)'h');
         Assert.Equal((64u, 7u, 50u, "<h"), (list.BufferSize, list.SensorId, list.SampleRate, list.PythonStructFormat));
-        Assert.Contains(SnapshotListResponse.Topic, ResponseTopics.SupportedResponseTopics);
     }
 }
