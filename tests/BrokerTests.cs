@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;
 using TelsaNo;
@@ -28,6 +30,9 @@ public class BrokerTests
         var broker = new NorleRioBrokerManager(Config(18840));
         Assert.True(await broker.LaunchMqttBroker());
         Assert.False(await broker.LaunchMqttBroker());
+        // It listens on the configured address, loopback, alone.
+        Assert.Equal(new[] { IPAddress.Loopback },
+            IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Where(e => e.Port == 18840).Select(e => e.Address));
 
         Assert.False(await new NorleRioBrokerManager(Config(18840, errors)).LaunchMqttBroker());
         Assert.Equal(new[] { "Port 18840 is being used by another process" }, errors);

@@ -86,6 +86,10 @@ public class TopicTests
         Assert.Equal((3u, 50u), (rates.SensorSetRates.Single().SensorId, rates.SensorSetRates.Single().RateHz));
         var list = Parse(m => new LiveSensorListResponse(m), 0, 0, 0, 3, 0, 0, 0, 50, 0, 0, 0, 4, 0, 0, 0, 25);
         Assert.Equal(new[] { (3u, 50u), (4u, 25u) }, list.SensorList.Select(s => (s.SensorId, s.RateHz)));
+        // The same object parsing a later reply holds that reply's sensors only.
+        list.Message = new MqttApplicationMessage { Payload = new byte[] { 0, 0, 0, 5, 0, 0, 0, 10 } };
+        list.ParseMessagePayload();
+        Assert.Equal(new[] { (5u, 10u) }, list.SensorList.Select(s => (s.SensorId, s.RateHz)));
         Assert.Empty(Parse(m => new LiveSensorListResponse(m)).SensorList);
 
         // Sensor 3, sequence 9, samples 0x0102 and 0x0304 in the sensors' byte order.

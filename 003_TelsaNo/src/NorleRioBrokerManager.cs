@@ -64,6 +64,8 @@ namespace TelsaNo
 
             IMqttServerOptions options = new MqttServerOptionsBuilder()
                 .WithSubscriptionInterceptor(new MqttSubscriptionInterceptor(ref connectedClients, ref norleRioBrokerConfig))
+                .WithDefaultEndpointBoundIPAddress(norleRioBrokerConfig.BrokerIpAddress)
+                .WithDefaultEndpointBoundIPV6Address(System.Net.IPAddress.None)
                 .WithDefaultEndpointPort(norleRioBrokerConfig.BrokerPort)
                 .WithoutEncryptedEndpoint()
                 .WithPersistentSessions()

@@ -108,6 +108,10 @@ namespace MQTTnet.Server
 
         public MqttServerOptionsBuilder WithSubscriptionInterceptor(IMqttServerSubscriptionInterceptor value) { subscriptionInterceptor = value; return this; }
 
+        public MqttServerOptionsBuilder WithDefaultEndpointBoundIPAddress(System.Net.IPAddress value) { builder.WithDefaultEndpointBoundIPAddress(value); return this; }
+
+        public MqttServerOptionsBuilder WithDefaultEndpointBoundIPV6Address(System.Net.IPAddress value) { builder.WithDefaultEndpointBoundIPV6Address(value); return this; }
+
         public MqttServerOptionsBuilder WithDefaultEndpointPort(int port) { builder.WithDefaultEndpointPort(port); return this; }
 
         public MqttServerOptionsBuilder WithoutEncryptedEndpoint() { builder.WithoutEncryptedEndpoint(); return this; }

@@ -47,11 +47,11 @@ namespace TelsaNo.EventHandlers
                 var x = ReferenceList.FirstOrDefault(c => c.ClientId.Equals(context.ClientId));
                 if (x != null)
                 {
-                    if (x.SubscribedTopics.Select(t => t.Topic).Contains(context.TopicFilter.Topic))
+                    if (!x.SubscribedTopics.Select(t => t.Topic).Contains(context.TopicFilter.Topic))
                     {
                         return Task.CompletedTask;
                     }
-                    x.SubscribedTopics.Remove(context.TopicFilter);
+                    x.SubscribedTopics.RemoveAll(t => t.Topic == context.TopicFilter.Topic);
                 }
 
                 Console.WriteLine("Topic subscribed client " + context.ClientId + " Topic Name "

@@ -105,6 +105,8 @@ namespace TelsaNo.Topics.LiveSensors
             else
             {
                 byte[] data = this.Message.Payload;
+                // The list holds this reply's sensors only.
+                this.SensorList.Clear();
 
                 // The loop adds 4 and the body adds 4 more, so each pass consumes 8 bytes. A
                 // trailing partial pair makes the rate read throw.
@@ -112,7 +114,6 @@ namespace TelsaNo.Topics.LiveSensors
                 {
                     var id = BigEndianConverter.ToUInt32(data, i); i += 4;
                     var rate = BigEndianConverter.ToUInt32(data, i);
-                    // A non-empty payload appends without clearing the previous list.
                     SensorList.Add(new SensorCommonItems() { SensorId = id, RateHz = rate });
 
                 }
