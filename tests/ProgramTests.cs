@@ -31,8 +31,10 @@ public class ProgramTests
                 RedirectStandardInput = true
             };
             process = Process.Start(start);
-            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            // The end of each stream comes as a null line, at a time of its own.
+            DataReceivedEventHandler add = (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            process.OutputDataReceived += add;
+            process.ErrorDataReceived += add;
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
         }
@@ -98,6 +100,18 @@ public class ProgramTests
             Assert.NotEqual(0, broken.ExitCode());
             Assert.Contains("Unexpected end", broken.Output);
             Assert.DoesNotContain("Options in effect", broken.Output);
+        }
+        using (var syntax = new Run("-j config.json", "config.json", "{ \"BrokerPort\": 1883 x }"))
+        {
+            Assert.Equal(1, syntax.ExitCode());
+            Assert.Contains("config.json: Newtonsoft.Json.JsonReaderException", syntax.Output);
+        }
+        // An exception in the run is logged, not left to crash the program.
+        using (var uuid = new Run("-o -s bad"))
+        {
+            uuid.ExitCode();
+            Assert.Contains("Unrecognized Guid format", uuid.Output);
+            Assert.DoesNotContain("Unhandled exception", uuid.Output);
         }
         // At log level Error the options in effect are not logged.
         using (var gateway = new Run("-l Error -g 300.1.2.3"))

@@ -52,10 +52,11 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
         AppDomain currentDomain = AppDomain.CurrentDomain;
         currentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
         // Ctrl+C stops the broker before exiting, when one was created. The handler is async and
-        // the event does not wait for it, so the stop call runs before Environment.Exit only
-        // because it is awaited first.
+        // the event does not wait for it, so the default termination is cancelled and the process
+        // ends at Environment.Exit, once the awaited stop is done.
         Console.CancelKeyPress += async (sender, eventArgs) =>
         {
+          eventArgs.Cancel = true;
           if (_brokerManager != null)
           {
             await _brokerManager.StopMqttBroker();
@@ -127,7 +128,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
           {
             case 's':
               // S flips between running and stopped. Each start creates a new
-              // MqttClientConnection, replacing the earlier one.
+              // MqttClientConnection, replacing the earlier one, which is disconnected.
               stateRun = !stateRun;
               Console.WriteLine("");
               if (stateRun)
@@ -136,6 +137,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
 
                 _gatewayCommunicator.StartBridge();
 
+                MqttClient?.Disconnect();
                 MqttClient = new MqttClientConnection(
                   new ParsedMessageHandler(MessageHandler)
                 );
@@ -152,16 +154,16 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
 
             case 'v':
               // V, C and U publish through MqttClient, which is assigned only after the first S.
-              // Before that, these tasks see a null client.
-              Task.Run(() => MqttClient.PublishMessage(new SystemVersionRequest()));
+              // Before that, there is no client and nothing is sent.
+              Task.Run(() => MqttClient?.PublishMessage(new SystemVersionRequest()));
 
 
               break;
             case 'c':
-              Task.Run(() => MqttClient.PublishMessage(new SystemCompileTimeRequest()));
+              Task.Run(() => MqttClient?.PublishMessage(new SystemCompileTimeRequest()));
               break;
             case 'u':
-              Task.Run(() => MqttClient.PublishMessage(new SystemDeviceUuidRequest()));
+              Task.Run(() => MqttClient?.PublishMessage(new SystemDeviceUuidRequest()));
               break;
             case 't':
               break;
@@ -269,7 +271,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
             //and then extract it's information out. Expecting here, is a valid JSON, ELSE report it to the user and don't allow a silly mistake wreck the program.
             jsonOpt = JsonConvert.DeserializeObject<ProgramOptions>(File.ReadAllText(cmdlineOpts.JsonConfigPath));
           }
-          catch (JsonSerializationException e)
+          catch (JsonException e)
           {
             this.LogFatal(cmdlineOpts.JsonConfigPath + ": " + e.ToString());
             return;
@@ -315,7 +317,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
         _config.TxCharGuid = new Guid(theOpts.TxCharUuid);
 
 
-        if (!_config.BrokerOnly)
+        if (!_config.BrokerOnly || _config.NoBroker)
         {
           _gatewayCommunicator = new GatewayUdpBridge(_config);
           if (_gatewayCommunicator.UseBle)

@@ -65,8 +65,7 @@ namespace MqttConsoleApp
 
     /// <summary>
     /// BrokerOnly skips the device and the bridge. NoBroker skips the broker and runs only the
-    /// bridge. RunProgram checks NoBroker first, so setting both starts the bridge without a
-    /// device.
+    /// bridge. RunProgram checks NoBroker first, so setting both runs only the bridge.
     /// </summary>
     [JsonProperty("NoBroker")]
     [Option('n', "nobroker", HelpText = "Do NOT launch MQTT Broker, only serial/ble comms.", Required = false, Default = false)]
