@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Threading;
 using MqttSnUdpBridge;
+using MqttSnUdpBridge.Device;
+using MqttSnUdpBridge.Packet;
 using TelsaNo;
 using Xunit;
 
@@ -66,6 +68,40 @@ public class BridgeTests
         bridge.Stop();
     }
 
+    /// <summary>
+    /// A failed send disconnects the UDP device; its reader connects again and the relay goes on.
+    /// A device disposed while its reader runs ends the reader and releases what it holds.
+    /// </summary>
+    [Fact]
+    public void DevicesGoOnAfterAFailedSendAndAreDisposedWhileReading()
+    {
+        using var pty = new Pty();
+        using var gateway = new Gateway();
+        var config = new NorleRioInterfaceConfig { SerialPortString = pty.Path, GatewayPort = gateway.Port };
+        var bridge = new GatewayUdpBridge(config);
+        Assert.True(bridge.ConnectDevice());
+        var udp = new MqttsnUdpDevice(bridge, config);
+        Assert.True(udp.Connect());
+        udp.Start();
+
+        udp.Disconnect();
+        Assert.True(SpinWait.SpinUntil(() => udp.Connected, 3000));
+        var frame = new MqttsnRawPacket("uart", "socket");
+        frame.RxMoreBytes(Publish);
+        udp.Send(frame);
+        Assert.Equal(Publish, gateway.Receive());
+        gateway.Send(Pingresp);
+        Assert.Equal(Pingresp, pty.Read(2));
+
+        udp.Dispose();
+        // Disposed while its reader runs, the serial device ends the reader and closes the port.
+        var serial = new MqttsnSerialDevice(bridge, new NorleRioInterfaceConfig { SerialPortString = pty.Path });
+        Assert.True(serial.Connect());
+        serial.Start();
+        serial.Dispose();
+        Assert.False(serial.IsOpen);
+    }
+
     [Fact]
     public void DecodedFramesAreLoggedWithTheTopicNameOnceRegistered()
     {
@@ -115,6 +151,11 @@ public class BridgeTests
         longPublish[0] = 30;
         pty.Write(longPublish);
         Assert.Equal(longPublish, gateway.Receive());
+        // A partial frame and then silence: the frame times out and the next one goes through.
+        pty.Write(Publish[..4]);
+        Thread.Sleep(1500);
+        pty.Write(Publish);
+        Assert.Equal(Publish, gateway.Receive());
         gateway.Send(Pingresp);
         Assert.Equal(Pingresp, pty.Read(2));
         bridge.Stop();

@@ -141,10 +141,12 @@ namespace MqttSnUdpBridge.Device
                 _ = nUsed;
                 var gattReadResult = await sender.ReadValueAsync(bluetoothCacheMode: BluetoothCacheMode.Uncached);
                 GattReadResult r = gattReadResult;
-                // An empty read means no further bytes will come, so this is raised as an error.
+                // An empty read means no further bytes came in time; the rest of the frame may
+                // come with the next notification, unless the partial frame has timed out.
                 if (r.Value.Length == 0)
                 {
-                    throw new Exception("ble read async return <= 0");
+                    packetParser.TimeoutCheck();
+                    break;
                 }
                 data = new byte[r.Value.Length];
                 DataReader.FromBuffer(r.Value).ReadBytes(data);
@@ -210,6 +212,7 @@ namespace MqttSnUdpBridge.Device
             catch (OperationCanceledException e)
             {
                 var s = "BLE Write error: " + packet.Title + " " + e.ToString();
+                Logger.GlobalLogger.WriteLine(LogLevel.Error, s);
             }
         }
         /// <summary>
@@ -244,6 +247,8 @@ namespace MqttSnUdpBridge.Device
         /// </summary>
         public void ScanStart()
         {
+            // A scan still running is stopped first.
+            ScanStop();
             scanning = true;
             foundCount = 0;
             DiscoveredDevices_Clear();
@@ -266,7 +271,7 @@ namespace MqttSnUdpBridge.Device
                         {
                             x.id = devInfo.Id;
                             // Each named device is opened before the duplicate check, so a
-                            // duplicate's opened device is not kept in the list.
+                            // duplicate's opened device is disposed, not kept in the list.
                             BluetoothLEDevice d = await BluetoothLEDevice.FromIdAsync(devInfo.Id);
                             BluetoothLEDevice bleDevice = d;
                             string address = devInfo.Properties["System.Devices.Aep.DeviceAddress"].ToString();
@@ -293,6 +298,10 @@ namespace MqttSnUdpBridge.Device
                             {
                                 Console.WriteLine(k.ToString());
                             }
+                            else
+                            {
+                                bleDevice?.Dispose();
+                            }
                         }
                     }
                     catch (Exception e)
@@ -315,8 +324,11 @@ namespace MqttSnUdpBridge.Device
 
             bleWatcher.Stopped += (DeviceWatcher sender, object arg) =>
             {
-                // ScanIsActive turns false only when the watcher reports it has stopped.
-                scanning = false;
+                // ScanIsActive turns false only when the current watcher reports it has stopped.
+                if (sender == bleWatcher)
+                {
+                    scanning = false;
+                }
             };
 
             scanning = true;

@@ -26,7 +26,8 @@ namespace MqttSnUdpBridge.Device
 
         public void Dispose()
         {
-            this.shouldRun = false;
+            // The reader task must have ended before it can be disposed.
+            this.Stop();
             uartTask?.Dispose();
             this.uart?.Dispose();
             packetParser?.Dispose();

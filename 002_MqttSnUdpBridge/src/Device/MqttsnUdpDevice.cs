@@ -68,6 +68,9 @@ namespace MqttSnUdpBridge.Device
 
         public void Dispose()
         {
+            this.Stop();
+            this.Disconnect();
+            this.udpTaskCancelSource.Dispose();
             this.parser?.Dispose();
             this.parent = null;
             this.curPacket?.Dispose();
@@ -157,10 +160,9 @@ namespace MqttSnUdpBridge.Device
             {
                 this.InsurePacket();
 
-                if(this.UdpClient==null)
+                if(!this.Connected)
                 {
-                    // Connect runs only when no client has ever been made; a client closed by
-                    // Disconnect isn't replaced here.
+                    // A client closed by Disconnect, after a failed send, is replaced here.
                     this.Connect();
                 }
 
