@@ -41,7 +41,8 @@ sealed class MqttPeer : IDisposable
 
     public void Dispose()
     {
-        client.DisconnectAsync().Wait();
+        // A broker stopped first may have closed the connection while the disconnect is sent.
+        try { client.DisconnectAsync().Wait(); } catch (AggregateException) { }
         client.Dispose();
     }
 
