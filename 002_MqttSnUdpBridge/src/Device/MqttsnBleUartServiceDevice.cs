@@ -247,7 +247,6 @@ namespace MqttSnUdpBridge.Device
         /// </summary>
         public void ScanStart()
         {
-            // A scan still running is stopped first.
             ScanStop();
             scanning = true;
             foundCount = 0;

@@ -122,8 +122,7 @@ namespace MqttSnUdpBridge.Device
             }
             catch (System.Net.Sockets.SocketException)
             {
-                // -1 marks failure and also disconnects, so the caller must call Connect again
-                // before sending.
+                // -1 marks failure and also disconnects; the reader task then connects again.
                 bytes = -1;
                 pkt.HexDump(LogLevel.Error,"Error: cannot send, "+this.GatewayAddressAsString);
                 Disconnect();
