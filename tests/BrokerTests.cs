@@ -14,7 +14,7 @@ using Xunit;
 using static MqttPeer;
 
 /// <summary>
-/// The broker (T1) and the console's client (T2) on a real broker on loopback.
+/// The broker and the console's client on a real broker on loopback.
 /// </summary>
 public class BrokerTests
 {

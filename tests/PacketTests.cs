@@ -8,7 +8,7 @@ using MqttSnUdpBridge.Utilities;
 using Xunit;
 
 /// <summary>
-/// MQTT-SN framing, decoding and encoding (B1), and the topic table behind the decoded text (B2).
+/// MQTT-SN framing, decoding and encoding, and the topic table behind the decoded text.
 /// </summary>
 public class PacketTests
 {

@@ -8,7 +8,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// The built program run as a process (P1, P2); the modes driven by keys need a terminal.
+/// The built program run as a process; the modes driven by keys need a terminal.
 /// </summary>
 public class ProgramTests
 {

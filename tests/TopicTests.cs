@@ -15,7 +15,7 @@ using TelsaNo.Topics.System;
 using Xunit;
 
 /// <summary>
-/// The board's topics (T3 to T9): the bytes each request sends and the fields each reply parses.
+/// The board's topics: the bytes each request sends and the fields each reply parses.
 /// </summary>
 public class TopicTests
 {
