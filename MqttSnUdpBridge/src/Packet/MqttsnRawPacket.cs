@@ -204,7 +204,7 @@ namespace MqttSnUdpBridge.Packet
                     this.DecodeFail = true;
                     return -1;
                 }
-                return (int)r;
+                return r;
             }
         }
 

@@ -24,7 +24,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
         {
             this.Flags = new MqttsnFlags();
             this.TopicIdInPacket = 0;
-            this.TopicIdDecoded = (MqttsnTopicId)null;
+            this.TopicIdDecoded = null;
             this.MsgId = 0;
             this.ReturnCode = 0;
             if (raw == null)
@@ -38,7 +38,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
             this.DecodeStart(pkt);
             this.Flags.ByteValue = this.Rd8();
             this.TopicIdInPacket = this.Rd16();
-            this.TopicIdDecoded = (MqttsnTopicId)null;
+            this.TopicIdDecoded = null;
             this.MsgId = this.Rd16();
             this.ReturnCode = this.Rd8();
             this.DecodeEnd();

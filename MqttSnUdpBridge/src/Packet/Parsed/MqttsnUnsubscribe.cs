@@ -24,7 +24,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
             this.Flags = new MqttsnFlags();
             this.MsgId = 0;
             this.TopicIdInPacket = 0;
-            this.TopicIdDecoded = (MqttsnTopicId)null;
+            this.TopicIdDecoded = null;
             this.TopicName = new MqttsnStringByteConverter();
             if (raw == null)
                 return;
@@ -38,10 +38,10 @@ namespace MqttSnUdpBridge.Packet.Parsed
             this.Flags.ByteValue = this.Rd8();
             this.MsgId = this.Rd16();
             this.TopicIdInPacket = 0;
-            this.TopicIdDecoded = (MqttsnTopicId)null;
+            this.TopicIdDecoded = null;
             // The name is null for predefined topics after decode, so TopicName must not be used
             // unless the type is not predefined.
-            this.TopicName = (MqttsnStringByteConverter)null;
+            this.TopicName = null;
             if (this.Flags.TopicIdType == MqttsnFlagTopicIdType.Predefined)
                 this.TopicIdInPacket = this.Rd16();
             else
@@ -65,7 +65,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
         {
             // Length works as in Subscribe: 5 fixed bytes plus 2 for a predefined id or the name's
             // length.
-            int var_byte_length = ((Flags.TopicIdType == MqttsnFlagTopicIdType.Predefined)) ? 2 : TopicName.Length;
+            int var_byte_length = (Flags.TopicIdType == MqttsnFlagTopicIdType.Predefined) ? 2 : TopicName.Length;
             EncodeStart(var_byte_length + 5);
             Flags.Encode(this);
             Wr16(MsgId);

@@ -67,7 +67,7 @@ namespace TelsaNo.Topics.Storage
                     ActualSize = (ushort)(NumPartialBlockBytes),
                     BlockNumber = (uint)NumFullBlocks,
                     TransactionId = TransactionId,
-                    ByteBuffer = fileDataBytes.Skip((int)(NumFullBlocks * (int)BlockSize)).ToArray()
+                    ByteBuffer = fileDataBytes.Skip(NumFullBlocks * (int)BlockSize).ToArray()
                 };
 
                 BlocksToSend.Add(block);
