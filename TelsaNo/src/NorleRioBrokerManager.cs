@@ -136,7 +136,7 @@ namespace TelsaNo
                 appMsg.WithPayload((msg as INorleRioOutputWithPayloadTopic).PayloadBytes());
             }
            
-            var result = await mqttServer.PublishAsync(appMsg.Build());
+            await mqttServer.PublishAsync(appMsg.Build());
         }
 
         public bool BrokerHasConectedClients

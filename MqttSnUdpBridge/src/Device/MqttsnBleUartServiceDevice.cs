@@ -129,18 +129,15 @@ namespace MqttSnUdpBridge.Device
             var reader = DataReader.FromBuffer(args.CharacteristicValue);
             var data = new byte[args.CharacteristicValue.Length];
             reader.ReadBytes(data);
-            int nUsed;
             do
             {
-                nUsed = packetParser.ProcessBytes(data, 0, data.Length);
+                packetParser.ProcessBytes(data, 0, data.Length);
                 // An idle parser holds no part of a frame, so no more bytes are needed.
                 if (packetParser.BytesPresent == 0)
                 {
                     break;
                 }
-                _ = nUsed;
-                var gattReadResult = await sender.ReadValueAsync(bluetoothCacheMode: BluetoothCacheMode.Uncached);
-                GattReadResult r = gattReadResult;
+                GattReadResult r = await sender.ReadValueAsync(bluetoothCacheMode: BluetoothCacheMode.Uncached);
                 // An empty read means no further bytes came in time; the rest of the frame may
                 // come with the next notification, unless the partial frame has timed out.
                 if (r.Value.Length == 0)
@@ -207,7 +204,7 @@ namespace MqttSnUdpBridge.Device
             try
             {
                 // The write is not awaited, so errors that come later do not reach this catch.
-                var ret = uartTxCharacteristic.WriteValueAsync(arr.AsBuffer());
+                uartTxCharacteristic.WriteValueAsync(arr.AsBuffer());
             }
             catch (OperationCanceledException e)
             {
@@ -271,8 +268,7 @@ namespace MqttSnUdpBridge.Device
                             x.id = devInfo.Id;
                             // Each named device is opened before the duplicate check, so a
                             // duplicate's opened device is disposed, not kept in the list.
-                            BluetoothLEDevice d = await BluetoothLEDevice.FromIdAsync(devInfo.Id);
-                            BluetoothLEDevice bleDevice = d;
+                            BluetoothLEDevice bleDevice = await BluetoothLEDevice.FromIdAsync(devInfo.Id);
                             string address = devInfo.Properties["System.Devices.Aep.DeviceAddress"].ToString();
                             BleUartDisplayDevice k = null;
                             {
