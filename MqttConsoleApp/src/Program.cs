@@ -89,19 +89,19 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
       } //-----------------------------------------
       private async void RunBridge()
       {
-        this.LogInfo(("Starting bridge..."));
+        this.LogInfo("Starting bridge...");
 
         //Start the Bridge
         if (!_gatewayCommunicator.ConnectDevice())
         {
-          this.LogFatal(("Cannot connect to device"));
+          this.LogFatal("Cannot connect to device");
 
         }
 
 
         if (!_gatewayCommunicator.ConnectSocket())
         {
-          this.LogFatal(("Cannot connect the socket"));
+          this.LogFatal("Cannot connect the socket");
         }
 
 
@@ -170,7 +170,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
           }
         }
 
-        this.LogInfo(("Exit/Done"));
+        this.LogInfo("Exit/Done");
       } //RunBridge
 
       private Task MessageHandler(string topic, object msg)
@@ -333,8 +333,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
 
               ConsoleKeyInfo keyPress = Console.ReadKey();
 
-              // Comparing boxed chars with Object.Equals works here because both sides are char.
-              if (Object.Equals(char.ToLower(keyPress.KeyChar), 's'))
+              if (char.ToLower(keyPress.KeyChar) == 's')
               {
                 break;
               }
