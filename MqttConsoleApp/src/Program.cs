@@ -50,7 +50,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
         //set default log level sender
         Logger.GlobalLogger_Init(LogLevel.Info);
         AppDomain currentDomain = AppDomain.CurrentDomain;
-        currentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
+        currentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
         // Ctrl+C stops the broker before exiting, when one was created. The handler is async and
         // the event does not wait for it, so the default termination is cancelled and the process
         // ends at Environment.Exit, once the awaited stop is done.
@@ -83,7 +83,7 @@ namespace MqttConsoleApp //Be DLL friendly, just in case
 
              });
       }//Main
-      private void MyHandler(object sender, UnhandledExceptionEventArgs e)
+      private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
       {
         Console.WriteLine(e.ToString());
       } //-----------------------------------------
